@@ -9,7 +9,8 @@ using Gateway.ServiceReference;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono sends a FaultException's own text only with the exception details on.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorKactus : IGatewayWcf
     {
         private static Dictionary<string, List<string>> proveedores = new Dictionary<string, List<string>>();
