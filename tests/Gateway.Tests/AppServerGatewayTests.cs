@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
 using AppServer;
-using Gateway;
 using Xunit;
 
 namespace Gateway.Tests
