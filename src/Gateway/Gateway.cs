@@ -106,17 +106,7 @@ namespace Gateway
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (data == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return data;
-                }
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -562,12 +552,7 @@ namespace Gateway
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-                object[] g, y;
-                g = (object[])pDataIN;
-                int Retorno = com.EjecutarSQL(g, out y, out pStError);
-                pDataOUT = y;
-                return Retorno;
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using AppServer;
 using Xunit;
 
@@ -51,6 +54,44 @@ namespace Gateway.Tests
             return registros + ":" + Encoding.UTF8.GetString(paquete);
         }
 
+        // Demora al servidor en la llamada dada mas que el plazo del cliente, y cuenta cuantas veces la recibio.
+        private class Demora : StringWriter
+        {
+            private string llamada;
+
+            public Demora(string llamada)
+            {
+                this.llamada = llamada;
+            }
+
+            public override void WriteLine(string linea)
+            {
+                base.WriteLine(linea);
+                if (linea.StartsWith(llamada))
+                {
+                    Thread.Sleep(2000);
+                }
+            }
+        }
+
+        private int Vencer(string llamada, Action accion)
+        {
+            IContextChannel canal = (IContextChannel)typeof(AppServerGateway).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gateway);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter consola = Console.Out;
+            Demora demora = new Demora(llamada);
+            Console.SetOut(demora);
+            try
+            {
+                Assert.Throws<COMException>(accion);
+            }
+            finally
+            {
+                Console.SetOut(consola);
+            }
+            return demora.ToString().Split('\n').Count(l => l.StartsWith(llamada));
+        }
+
         [Fact]
         public void ConectaEIngresa()
         {
@@ -76,6 +117,7 @@ namespace Gateway.Tests
             gateway.AS_Execute("Escritura", "Luis", ref parametros, ref owner);
             Assert.Equal(2, parametros);
             Assert.Equal("1:1 Ana", Leer("Escritura", -1, DBNull.Value));
+            Assert.Equal(1, Vencer("AS_ApplyUpdates", () => Escribir("Escritura", "4 Eva")));
         }
 
         [Fact]
@@ -132,6 +174,7 @@ namespace Gateway.Tests
             Assert.Equal(new object[] { "ana", "", "SELECT 1" }, datos);
             Assert.Equal(1, gateway.EjecutarSQL(new object[] { "" }, out datos, out error));
             Assert.Equal("La primera instruccion esta vacia", error);
+            Assert.Equal(1, Vencer("EjecutarSQL", () => gateway.EjecutarSQL(new object[] { "UPDATE x" }, out datos, out error)));
         }
 
         [Fact]
