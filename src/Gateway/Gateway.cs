@@ -336,14 +336,14 @@ namespace Gateway
             {
                 p_data_out = 0;
                 p_txtError = CommEx.Message;
-                return 0;
+                return 1;
 
             }
             catch (TimeoutException timeProblem)
             {
                 p_data_out = 0;
                 p_txtError = timeProblem.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {

@@ -200,6 +200,8 @@ namespace Gateway.Tests
         {
             Assert.Equal(1, gateway.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
             Assert.Equal("Usuario o clave vacios", error);
+            host.Close();
+            Assert.Equal(1, gateway.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
         }
 
         [Fact]
