@@ -477,8 +477,7 @@ namespace Gateway
             {
                 object[] g;
                 g = (object[])pDataIN;
-                int Retorno = com.GenerarRMT(g);
-                return Retorno;
+                return com.GenerarRMT(g);
             }
             catch (FaultException Er)
             {
